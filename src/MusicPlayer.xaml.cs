@@ -32,8 +32,8 @@ namespace MediaPlayerControl {
         /// </summary>
         private System.Windows.Controls.MediaElement mediaelement;
         /// <summary>
-        /// Once started, the timer ticks every second. Stop halts it, and its tick handler has an
-        /// empty body, so a tick does no work.
+        /// Play starts the timer and Stop halts it. Each second its tick takes the track's duration
+        /// into the slider's Maximum once, and moves the slider to the element's position.
         /// </summary>
         private System.Windows.Threading.DispatcherTimer mediatimer;
 
@@ -246,11 +246,13 @@ namespace MediaPlayerControl {
         DateTime ListViewPopulatedTime;
 
         /// <summary>
-        /// Set by the slider drag handlers and cleared when the drag completes.
+        /// Set by the slider drag handlers and cleared when the drag completes. While it is set, the
+        /// tick leaves the slider alone and a change of its value seeks the element.
         /// </summary>
         bool SliderPositionIsDragging = false;
         /// <summary>
-        /// Set to true by both Play overloads.
+        /// Set to true by both Play overloads, and cleared by the tick once it has set the slider's
+        /// Maximum to the track's duration.
         /// </summary>
         bool SetSliderPositionMaximum = false;
 
@@ -509,6 +511,13 @@ namespace MediaPlayerControl {
             NowPlayingStart = NowPlayingIndex;
         }
         private void MediaTimerTick(object sender, EventArgs e) {
+            if (SetSliderPositionMaximum && mediaelement.NaturalDuration.HasTimeSpan) {
+                totaltime = mediaelement.NaturalDuration.TimeSpan;
+                sliderPosition.Maximum = totaltime.TotalSeconds;
+                SetSliderPositionMaximum = false;
+            }
+            if (!SliderPositionIsDragging)
+                sliderPosition.Value = mediaelement.Position.TotalSeconds;
         }
         /* Reports on whether the player is playing or paused */
         public bool IsPlaying { get { return isPlaying; } }
@@ -586,6 +595,7 @@ namespace MediaPlayerControl {
             SetSliderPositionMaximum = true;
             isPlaying = true;            
             isPaused = false;
+            mediatimer.Start();
 
             // Playback is handed to the external player process, using the folder found at
             // construction. If the executable is missing, the launch is skipped, but the state
@@ -628,6 +638,7 @@ namespace MediaPlayerControl {
             SetSliderPositionMaximum = true;
             isPlaying = true;
             isPaused = false;
+            mediatimer.Start();
 
             string wmpathname = wmplayerpath + "\\wmplayer.exe";
             if (File.Exists(wmpathname))
@@ -1137,6 +1148,7 @@ namespace MediaPlayerControl {
         }
 
         private void repeatButton_Click(object sender, RoutedEventArgs e) {
+            isRepeat = !isRepeat;
         }
         #endregion repeat button
 
@@ -1183,6 +1195,9 @@ namespace MediaPlayerControl {
 
         #region media slider
         private void sliderPosition_ValueChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e) {           
+            // Only the user's drag seeks; the tick moves the slider while it is not dragged.
+            if (SliderPositionIsDragging)
+                mediaelement.Position = TimeSpan.FromSeconds(e.NewValue);
         }
         private void sliderPosition_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e) {
             // Cleared when the user releases the slider thumb.
