@@ -496,13 +496,15 @@ namespace MediaPlayerControl {
                 NowPlaying.Add((MediaData)coverListView.ListViewObject.SelectedItem);
                 NowPlayingIndex = 0;
             }
+            SetCurrentSelectedLabel(NowPlaying[NowPlayingIndex]);
             // Any earlier shuffle is discarded. In random mode, the shuffle is rebuilt from the
-            // new NowPlaying.
+            // new NowPlaying, and the index and start move to the same track in it.
             RandomPlaying.Clear();
             RandomPlayingStart = 0;
-            if(isRandom)
+            if(isRandom) {
                 PopulateRandomPlaying();
-            SetCurrentSelectedLabel(NowPlaying[NowPlayingIndex]);
+                RandomPlayingStart = NowPlayingIndex = RandomPlaying.IndexOf(NowPlaying[NowPlayingIndex]);
+            }
             playButtonImage.Source = PlayAct;
             playButton.IsEnabled = true;
             // Recorded after the index is chosen, so wrap detection stops when playback returns to
@@ -597,20 +599,15 @@ namespace MediaPlayerControl {
             isPaused = false;
             mediatimer.Start();
 
-            // Playback is handed to the external player process, using the folder found at
-            // construction. If the executable is missing, the launch is skipped, but the state
-            // changes above still apply.
-            string wmpathname = wmplayerpath + "\\wmplayer.exe";
-            if (File.Exists(wmpathname))
-            {
-               string cmdArgs = "/play" + '\"' + play_uri + '\"';
-               Process.Start(wmpathname, cmdArgs);
-            }
+            // The element opens and plays the track. MediaOpened clears isLoading, and MediaEnded
+            // moves on to the next track.
+            mediaelement.Source = play_uri;
+            mediaelement.Play();
             if (isRandom)
                 coverListView.SetItemPlayingState(RandomPlaying[NowPlayingIndex], PlayingStateType.Playing);
             else
                 coverListView.SetItemPlayingState(NowPlaying[NowPlayingIndex], PlayingStateType.Playing);
-            SetCurrentSelectedLabel(NowPlaying[NowPlayingIndex]);
+            SetCurrentSelectedLabel(isRandom ? RandomPlaying[NowPlayingIndex] : NowPlaying[NowPlayingIndex]);
             if(sourceWorking!=null)
                 this.sourceWorking(this, complete);
         }
@@ -640,18 +637,14 @@ namespace MediaPlayerControl {
             isPaused = false;
             mediatimer.Start();
 
-            string wmpathname = wmplayerpath + "\\wmplayer.exe";
-            if (File.Exists(wmpathname))
-            {
-               string cmdArgs = "/play" + '\"' + play_uri + '\"';
-               Process.Start(wmpathname, cmdArgs);
-            }
+            mediaelement.Source = play_uri;
+            mediaelement.Play();
 
             if (isRandom)
                 coverListView.SetItemPlayingState(RandomPlaying[NowPlayingIndex], PlayingStateType.Playing);
             else
                 coverListView.SetItemPlayingState(NowPlaying[NowPlayingIndex], PlayingStateType.Playing);
-            SetCurrentSelectedLabel(NowPlaying[NowPlayingIndex]);
+            SetCurrentSelectedLabel(isRandom ? RandomPlaying[NowPlayingIndex] : NowPlaying[NowPlayingIndex]);
             if (sourceWorking != null)
                 this.sourceWorking(this, complete);
         }
@@ -704,10 +697,11 @@ namespace MediaPlayerControl {
             mediaelement.Stop();
         }
         public void Pause() {
+            isPaused = true;
             playButtonImage.Source = PlayAct;
-            coverListView.SetItemPlayingState(NowPlaying[NowPlayingIndex], PlayingStateType.Playing);
+            coverListView.SetItemPlayingState(isRandom ? RandomPlaying[NowPlayingIndex] : NowPlaying[NowPlayingIndex], PlayingStateType.Playing);
             playButton.ToolTip = this.RetrieveCultureInfo("playButton");
-            mediaelement.Play();
+            mediaelement.Pause();
         }
 
         /// <summary>
@@ -974,6 +968,7 @@ namespace MediaPlayerControl {
                     if (resetList) {
                         NowPlaying.Clear();
                         RandomPlaying.Clear();
+                        NowPlayingIndex = 0;
                         /* save order and content time of current list view, so that when list view changes there is no need to reset */
                         ListViewOrderTime = coverListView.CurrentViewTime;
                         ListViewPopulatedTime = coverListView.CurrentViewContentTime;
