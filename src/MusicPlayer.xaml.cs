@@ -881,7 +881,7 @@ namespace MediaPlayerControl {
                         ListViewOrderTime = coverListView.CurrentViewTime;
                         ListViewPopulatedTime = coverListView.CurrentViewContentTime;
                     }
-                    else
+                    else if (playing != null)
                         NowPlayingIndex++;
                     if (playing != null) {
                         RandomPlaying.Add(playing);
@@ -1163,7 +1163,8 @@ namespace MediaPlayerControl {
             isRandom = !isRandom;
             if (isRandom) { // turn RANDOM ON
                 PopulateRandomPlaying();
-                RandomPlayingStart = NowPlayingIndex = RandomPlaying.IndexOf(NowPlaying[NowPlayingIndex]);
+                if (NowPlaying.Count > 0) // nothing is selected yet, so there is no track to map
+                    RandomPlayingStart = NowPlayingIndex = RandomPlaying.IndexOf(NowPlaying[NowPlayingIndex]);
                 if (!useInternalPlaylist) { // if using external list then need to reset it so that it starts at the beginning of current selected media
                     NowPlaying.Clear();
                     NowPlayingStart = 0;
@@ -1172,8 +1173,11 @@ namespace MediaPlayerControl {
             else { // turn RANDOM OFF
                 // Turning the mode off maps the index back through IndexOf, which finds the first
                 // equal entry. Outside a playlist, the current track becomes the only ordered
-                // entry. In both cases the start is reset to 0.
-                if (useInternalPlaylist) // set the non-random playing index to the position of the random
+                // entry. In both cases the start is reset to 0. With no track collected, the index
+                // goes to 0.
+                if (RandomPlaying.Count == 0)
+                    NowPlayingIndex = 0;
+                else if (useInternalPlaylist) // set the non-random playing index to the position of the random
                     NowPlayingIndex = NowPlaying.IndexOf(RandomPlaying[NowPlayingIndex]);
                 else {
                     NowPlaying.Clear();
