@@ -55,12 +55,6 @@ namespace MediaPlayerControl {
         /// </summary>
         private bool isRandom;
 
-        /// <summary>
-        /// Backing delegate for the SourceWorking event. Play and mediaelement_MediaOpened check it
-        /// for null and invoke it with the shared busy and complete argument objects.
-        /// </summary>
-        private EventHandler<SourceWorkingEventArgs> sourceWorking;
-
         public MediaElement MediaElement {
             get { return mediaelement; }
             set { mediaelement = value; }
@@ -68,17 +62,11 @@ namespace MediaPlayerControl {
 
         /* this allows the host of the control to be notified whenever the MediaPlayerControl is working and the type of work it is doing */
 
-        public event EventHandler<SourceWorkingEventArgs> SourceWorking {
-            // Lock-free subscribe. It reads the current delegate, combines the new handler into
-            // it, and swaps the result in with Interlocked.CompareExchange only if the field still
-            // holds the value it read. If another thread changed the field in between, the loop
-            // retries with the newer value, so a concurrent subscription is not lost.
-            add { EventHandler<SourceWorkingEventArgs> sourceWorkingTmp = sourceWorking; EventHandler<SourceWorkingEventArgs> previous; do {  previous = sourceWorkingTmp; System.EventHandler<SourceWorkingEventArgs> combined = (EventHandler<SourceWorkingEventArgs>)System.Delegate.Combine(previous, value); sourceWorkingTmp = System.Threading.Interlocked.CompareExchange(ref sourceWorking, combined, previous); } while ((object)sourceWorkingTmp != (object)previous); }
-            // The same compare-and-swap loop, used for unsubscribing. Delegate.Remove takes out
-            // the last matching handler, and removing a handler that is not subscribed leaves the
-            // list as it was.
-            remove { EventHandler<SourceWorkingEventArgs> sourceWorkingTmp = sourceWorking; EventHandler<SourceWorkingEventArgs> previous; do { previous = sourceWorkingTmp; EventHandler<SourceWorkingEventArgs> reduced = (EventHandler<SourceWorkingEventArgs>)Delegate.Remove(previous, value); sourceWorkingTmp = Interlocked.CompareExchange(ref sourceWorking, reduced, previous); } while ((object)sourceWorkingTmp != (object)previous); }
-        }
+        /// <summary>
+        /// Play and mediaelement_MediaOpened check it for null and invoke it with the shared busy
+        /// and complete argument objects.
+        /// </summary>
+        public event EventHandler<SourceWorkingEventArgs> SourceWorking;
 
         /* instantiate busy and complete */ 
         SourceWorkingEventArgs busy = new SourceWorkingEventArgs() { IsBusy = true };
@@ -592,8 +580,8 @@ namespace MediaPlayerControl {
             // matching pair within one call. MediaOpened may raise complete again later.
             isLoading = true;
             ((TextBlock)labelSelected.Content).Text = this.RetrieveCultureInfo("labelSelectedLoading");
-            if (sourceWorking != null)
-                this.sourceWorking(this, busy);
+            if (SourceWorking != null)
+                this.SourceWorking(this, busy);
             SetSliderPositionMaximum = true;
             isPlaying = true;            
             isPaused = false;
@@ -608,8 +596,8 @@ namespace MediaPlayerControl {
             else
                 coverListView.SetItemPlayingState(NowPlaying[NowPlayingIndex], PlayingStateType.Playing);
             SetCurrentSelectedLabel(isRandom ? RandomPlaying[NowPlayingIndex] : NowPlaying[NowPlayingIndex]);
-            if(sourceWorking!=null)
-                this.sourceWorking(this, complete);
+            if(SourceWorking!=null)
+                this.SourceWorking(this, complete);
         }
 
         /// <summary>
@@ -630,8 +618,8 @@ namespace MediaPlayerControl {
 
             isLoading = true;
             ((TextBlock)labelSelected.Content).Text = this.RetrieveCultureInfo("labelSelectedLoading");
-            if (sourceWorking != null)
-                this.sourceWorking(this, busy);
+            if (SourceWorking != null)
+                this.SourceWorking(this, busy);
             SetSliderPositionMaximum = true;
             isPlaying = true;
             isPaused = false;
@@ -645,8 +633,8 @@ namespace MediaPlayerControl {
             else
                 coverListView.SetItemPlayingState(NowPlaying[NowPlayingIndex], PlayingStateType.Playing);
             SetCurrentSelectedLabel(isRandom ? RandomPlaying[NowPlayingIndex] : NowPlaying[NowPlayingIndex]);
-            if (sourceWorking != null)
-                this.sourceWorking(this, complete);
+            if (SourceWorking != null)
+                this.SourceWorking(this, complete);
         }
 
         /* Media has been loaded and is valid for playback */
@@ -655,8 +643,8 @@ namespace MediaPlayerControl {
             // It clears loading, tells the host the work is complete, and replaces the loading
             // text with the current track.
             isLoading = false;           
-            if (sourceWorking != null)
-                this.sourceWorking(this, complete);
+            if (SourceWorking != null)
+                this.SourceWorking(this, complete);
             if (isPlaying) {
                 if (isRandom)
                     SetCurrentSelectedLabel(RandomPlaying[NowPlayingIndex]);
