@@ -365,12 +365,12 @@ namespace MediaPlayerControl {
                 // LocalInfo tries the parent culture "en", and if that also fails, it tries en-US.
                 if (direct == false)
                 {
-                    culture = Thread.CurrentThread.CurrentUICulture.Name.ToString(); // first try the actual language-culture
+                    culture = Thread.CurrentThread.CurrentUICulture.Name; // first try the actual language-culture
                     string xpath = "/Package/Tile/LocalInfo[@Lang='" + culture.Trim() + "']";
                     m_nodesList = xdoc.SelectNodes(xpath);
                     if (m_nodesList.Count == 0) // if this fails try the parent culture, e.g. en would be valid if en-GB failed
                     {
-                        culture = Thread.CurrentThread.CurrentUICulture.Parent.Name.ToString();
+                        culture = Thread.CurrentThread.CurrentUICulture.Parent.Name;
                         xpath = "/Package/Tile/LocalInfo[@Lang='" + culture.Trim() + "']";
                         m_nodesList = xdoc.SelectNodes(xpath);
                         if (m_nodesList.Count == 0)
@@ -384,7 +384,7 @@ namespace MediaPlayerControl {
                     // overwrites an earlier one, so the last matching String wins.
                     foreach (XmlNode xn in m_nodesList) // within LocalInfo node, there are multiple String nodes
                     {
-                        node = xn as XmlNode;
+                        node = xn;
                         if (node.SelectSingleNode("String[@Id='" + nodeName + "']") != null)
                         {
                             nodeContents = node.SelectSingleNode("String[@Id='" + nodeName + "']").InnerText;
