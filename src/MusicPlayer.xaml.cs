@@ -1036,7 +1036,7 @@ namespace MediaPlayerControl {
             Previous();
             ScrollCurrentIntoView();
         }
-        #endregion prev!!!button
+        #endregion previous button
 
         #region back button
         private void backButton_MouseEnter(object sender, MouseEventArgs e) {
@@ -1049,7 +1049,7 @@ namespace MediaPlayerControl {
             // Seeks back within the current track rather than changing track.
             Back();
         }
-        #endregion back!!!button
+        #endregion back button
 
         #region play button
         private void playButton_MouseEnter(object sender, MouseEventArgs e) {
